@@ -3,8 +3,6 @@ namespace Core.BusinessObjects
     using System.Collections.ObjectModel;
     using System.Windows.Media;
 
-    using Common;
-
     /// <summary>
     /// Objet de type categorie
     /// </summary>

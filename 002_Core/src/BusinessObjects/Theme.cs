@@ -5,8 +5,6 @@ namespace Core.BusinessObjects
 
     using Core.BusinessObjects.Interfaces;
 
-    using Common;
-
     /// <summary>
     /// Objet de type theme
     /// </summary>

@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 
 using System.Windows;
 using System.Windows.Shapes;
+using Path = System.IO.Path;
 using System.Windows.Threading;
 
 namespace Core.Models

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Core.BusinessObjects;
+
+namespace ThemeManager.Views
+{
+    public interface IMainView
+    {
+        List<Theme> GetInstallSelectedThemes();
+    }
+}

@@ -1,0 +1,7 @@
+namespace ThemeManager.Views
+{
+    public interface ISettingsView
+    {
+        void Exit();
+    }
+}

@@ -1,0 +1,27 @@
+// Stand-in for the UIControls SearchTextBox, which no package registry serves here:
+// a TextBox that raises the routed Search event when Enter is pressed.
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace UIControls
+{
+    public class SearchTextBox : TextBox
+    {
+        public static readonly RoutedEvent SearchEvent =
+            EventManager.RegisterRoutedEvent("Search", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(SearchTextBox));
+
+        public event RoutedEventHandler Search
+        {
+            add { AddHandler(SearchEvent, value); }
+            remove { RemoveHandler(SearchEvent, value); }
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            if (e.Key == Key.Enter)
+                RaiseEvent(new RoutedEventArgs(SearchEvent));
+            base.OnKeyDown(e);
+        }
+    }
+}
