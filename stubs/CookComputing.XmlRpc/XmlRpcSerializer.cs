@@ -9,6 +9,7 @@ using System.Xml.Linq;
 
 namespace CookComputing.XmlRpc
 {
+    [Serializable]
     public class XmlRpcFaultException : Exception
     {
         public XmlRpcFaultException(int faultCode, string faultString)
@@ -36,7 +37,7 @@ namespace CookComputing.XmlRpc
         {
             return new XElement("methodCall",
                 new XElement("methodName", method),
-                new XElement("params", args.Select(arg => new XElement("param", WriteValue(arg))))).ToString();
+                new XElement("params", args.Select(arg => new XElement("param", WriteValue(arg))))).ToString(SaveOptions.DisableFormatting);
         }
 
         /// <summary>
@@ -44,7 +45,7 @@ namespace CookComputing.XmlRpc
         /// </summary>
         public static XElement[] ReadCall(string xml, out string method)
         {
-            XElement call = XElement.Parse(xml);
+            XElement call = XElement.Parse(xml, LoadOptions.PreserveWhitespace);
             method = call.Element("methodName").Value.Trim();
             XElement parameters = call.Element("params");
             if (parameters == null)
@@ -55,13 +56,13 @@ namespace CookComputing.XmlRpc
         public static string WriteResponse(object result)
         {
             return new XElement("methodResponse",
-                new XElement("params", new XElement("param", WriteValue(result)))).ToString();
+                new XElement("params", new XElement("param", WriteValue(result)))).ToString(SaveOptions.DisableFormatting);
         }
 
         public static string WriteFault(int faultCode, string faultString)
         {
             return new XElement("methodResponse",
-                new XElement("fault", WriteValue(new Fault { faultCode = faultCode, faultString = faultString }))).ToString();
+                new XElement("fault", WriteValue(new Fault { faultCode = faultCode, faultString = faultString }))).ToString(SaveOptions.DisableFormatting);
         }
 
         /// <summary>
@@ -69,7 +70,7 @@ namespace CookComputing.XmlRpc
         /// </summary>
         public static object ReadResponse(string xml, Type type)
         {
-            XElement response = XElement.Parse(xml);
+            XElement response = XElement.Parse(xml, LoadOptions.PreserveWhitespace);
             XElement fault = response.Element("fault");
             if (fault != null)
             {

@@ -1,0 +1,1 @@
+@echo Theme Manager installer: sample file of the theme server stand-in.

@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Net;
+using Core;
+using Core.Models;
+using Xunit;
+
+namespace ThemeManager.Tests
+{
+    [Collection("Profile")]
+    public class DownloaderTests
+    {
+        public DownloaderTests(TempProfile profile)
+        {
+        }
+
+        [Fact]
+        public void DownloadFileMapsUrlsToTheirFolders()
+        {
+            using (var server = new CatalogServer())
+            {
+                string theme = Downloader.Instance.DownloadFile(CatalogServer.Url + "themes/Ocean.theme");
+                Assert.Equal(Common.Instance.ThemesPath + "\\Ocean.theme", theme);
+                Assert.Equal(server.CatalogFile("themes/Ocean.theme"), File.ReadAllBytes(theme));
+
+                string image = Downloader.Instance.DownloadFile(CatalogServer.Url + "categories/cities.png");
+                Assert.Equal(Common.Instance.CategoriesPath + "\\cities.png", image);
+                Assert.Equal(server.CatalogFile("categories/cities.png"), File.ReadAllBytes(image));
+
+                string installer = Downloader.Instance.DownloadFile(CatalogServer.Url + "ThemeManagerSetup.cmd");
+                Assert.Equal(Common.Instance.AppDataPath + "\\ThemeManagerSetup.cmd", installer);
+                Assert.Equal(server.CatalogFile("ThemeManagerSetup.cmd"), File.ReadAllBytes(installer));
+            }
+        }
+
+        [Fact]
+        public void DownloadFileRefusesPathsOutsideItsFolderAndMissingFiles()
+        {
+            using (new CatalogServer())
+            {
+                Assert.Throws<InvalidOperationException>(() => Downloader.Instance.DownloadFile(CatalogServer.Url + "themes/../../Escaped.theme"));
+                Assert.False(File.Exists(Common.Instance.AppDataPath + "\\..\\Escaped.theme"));
+
+                Assert.Throws<WebException>(() => Downloader.Instance.DownloadFile(CatalogServer.Url + "themes/Missing.theme"));
+            }
+        }
+
+        [Fact]
+        public void GetMD5HashFromFileGivesTheFilesMD5()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "abc");
+
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Common.Instance.GetMD5HashFromFile(file));
+        }
+    }
+}
