@@ -46,6 +46,20 @@ namespace ThemeManager.Tests
         }
 
         [Fact]
+        public void GetDefaultHTTPRequestFetchesAServerFile()
+        {
+            using (var server = new CatalogServer())
+            {
+                HttpWebRequest request = Common.Instance.GetDefaultHTTPRequest(CatalogServer.Url + "themes/Tokyo.theme");
+                var content = new MemoryStream();
+                using (WebResponse response = request.GetResponse())
+                    response.GetResponseStream().CopyTo(content);
+
+                Assert.Equal(server.CatalogFile("themes/Tokyo.theme"), content.ToArray());
+            }
+        }
+
+        [Fact]
         public void GetMD5HashFromFileGivesTheFilesMD5()
         {
             string file = Path.GetTempFileName();

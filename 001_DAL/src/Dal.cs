@@ -488,10 +488,10 @@ namespace DAL
         {
             ObservableCollection<Theme> themes = new ObservableCollection<Theme>();
 
-            // Takes at most 20 rows ordered by date ascending. Their new category is set to -1
+            // Takes the 20 newest rows, newest first. Their new category is set to -1
             // while the old category keeps the stored category_id, so the theme can still be tied
             // to its real category.
-            string commandText = "SELECT * FROM theme_manager_themes ORDER BY date ASC LIMIT 20";
+            string commandText = "SELECT * FROM theme_manager_themes ORDER BY date DESC LIMIT 20";
 
             using (var command = new SQLiteCommand(commandText, _connection))
             using (var reader = command.ExecuteReader())
@@ -620,8 +620,6 @@ namespace DAL
             commandText = "SELECT theme_id FROM theme_manager_themes WHERE category_id = @category_id AND installed = 1";
             using (var command = new SQLiteCommand(commandText, _connection))
             {
-                // The query checks RealCategoryID, but the update below uses CategoryID. For a
-                // theme taken from the -1 list these two values differ.
                 command.Parameters.Add("@category_id", System.Data.DbType.Int32).Value = theme.RealCategoryID;
 
                 using (var reader = command.ExecuteReader())
@@ -630,7 +628,7 @@ namespace DAL
                         commandText = "UPDATE theme_manager_categories SET installed = 0 WHERE category_id = @category_id";
                         using (var exeCommand = new SQLiteCommand(commandText, _connection))
                         {
-                            exeCommand.Parameters.Add("@category_id", System.Data.DbType.Int32).Value = theme.CategoryID;
+                            exeCommand.Parameters.Add("@category_id", System.Data.DbType.Int32).Value = theme.RealCategoryID;
                             exeCommand.ExecuteNonQuery();
                         }
                     }

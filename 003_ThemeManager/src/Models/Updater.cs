@@ -95,6 +95,7 @@ namespace ThemeManager.Models
                                    {
                                        UpdateCategories();
                                        UpdateThemes();
+                                       Dal.Instance.SaveSettings("last_update", DateTime.Now.ToString("s"));
                                    }
                                    catch (Exception)
                                    {
@@ -137,7 +138,7 @@ namespace ThemeManager.Models
                         byte[] Buffer = Convert.FromBase64String(category.ImageByte);
                         string URLImage = Common.Instance.CategoriesPath + "\\" + Path.GetFileName(category.UrlImage);
                         using (FileStream Writer =
-                            new FileStream(URLImage, FileMode.CreateNew, FileAccess.Write,
+                            new FileStream(URLImage, FileMode.Create, FileAccess.Write,
                                            FileShare.None))
                         {
                             Writer.Write(Buffer, 0, Buffer.Length);
@@ -202,7 +203,7 @@ namespace ThemeManager.Models
                         byte[] Buffer = Convert.FromBase64String(theme.ImageByte);
                         string URLImage = Common.Instance.ThemesPath + "\\" + Path.GetFileName(theme.UrlImage);
                         using (FileStream Writer =
-                            new FileStream(URLImage, FileMode.CreateNew, FileAccess.Write,
+                            new FileStream(URLImage, FileMode.Create, FileAccess.Write,
                                            FileShare.None))
                         {
                             Writer.Write(Buffer, 0, Buffer.Length);

@@ -104,11 +104,14 @@ namespace ThemeManager.Views
 
         /// <summary>
         /// Index 0 is the Themes tab. Both category lists share one cell, so only one is shown at a
-        /// time. SelectionChanged bubbles, so selection changes in the inner list boxes also run
-        /// this.
+        /// time. SelectionChanged bubbles up from the inner list boxes too; only the TabControl's own
+        /// change is acted on.
         /// </summary>
         private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (e.OriginalSource != MainTabControl)
+                return;
+
             if (MainTabControl.SelectedIndex == 0)
             {
                 LbxInstalledCategories.Visibility = Visibility.Collapsed;
