@@ -55,10 +55,7 @@ namespace CookComputing.XmlRpc
 
         public XmlRpcClientProxy(Type type) : base(type)
         {
-            var url = (XmlRpcUrlAttribute)Attribute.GetCustomAttribute(type, typeof(XmlRpcUrlAttribute));
-            if (url == null)
-                throw new ArgumentException(type.Name + " has no XmlRpcUrl attribute");
-            _url = url.Uri;
+            _url = ((XmlRpcUrlAttribute)Attribute.GetCustomAttribute(type, typeof(XmlRpcUrlAttribute))).Uri;
         }
 
         public override IMessage Invoke(IMessage message)

@@ -102,16 +102,12 @@ namespace ThemeServer
                 if (method == null)
                     return XmlRpcSerializer.WriteFault(1, "unknown method " + name);
 
-                ParameterInfo[] parameters = method.GetParameters();
-                if (values.Length != parameters.Length)
-                    return XmlRpcSerializer.WriteFault(2, name + " takes " + parameters.Length + " parameters");
-
-                object[] args = parameters.Select((parameter, i) => XmlRpcSerializer.ReadValue(values[i], parameter.ParameterType)).ToArray();
+                object[] args = method.GetParameters().Select((parameter, i) => XmlRpcSerializer.ReadValue(values[i], parameter.ParameterType)).ToArray();
                 return XmlRpcSerializer.WriteResponse(method.Invoke(this, args));
             }
             catch (Exception ex)
             {
-                return XmlRpcSerializer.WriteFault(3, (ex is TargetInvocationException ? ex.InnerException : ex).Message);
+                return XmlRpcSerializer.WriteFault(2, (ex is TargetInvocationException ? ex.InnerException : ex).Message);
             }
         }
 
