@@ -14,10 +14,6 @@ namespace ThemeManager.Tests
     [Collection("Profile")]
     public class CatalogSyncTests
     {
-        public CatalogSyncTests(TempProfile profile)
-        {
-        }
-
         [Fact]
         public void ServerRecordsAreStoredUpdatedAndDeleted()
         {

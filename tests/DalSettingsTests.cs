@@ -9,10 +9,6 @@ namespace ThemeManager.Tests
     [Collection("Profile")]
     public class DalSettingsTests
     {
-        public DalSettingsTests(TempProfile profile)
-        {
-        }
-
         [Fact]
         public void StoreIsCreatedFromTemplateAndKeepsSavedSettings()
         {

@@ -10,10 +10,6 @@ namespace ThemeManager.Tests
     [Collection("Profile")]
     public class DownloaderTests
     {
-        public DownloaderTests(TempProfile profile)
-        {
-        }
-
         [Fact]
         public void DownloadFileMapsUrlsToTheirFolders()
         {

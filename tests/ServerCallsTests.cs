@@ -12,10 +12,6 @@ namespace ThemeManager.Tests
     [Collection("Profile")]
     public class ServerCallsTests
     {
-        public ServerCallsTests(TempProfile profile)
-        {
-        }
-
         [Fact]
         public void ServerCallsReturnTheCatalog()
         {
