@@ -566,7 +566,7 @@ namespace DAL
         /// This overload leaves image_path unchanged. The other overload also overwrites the image
         /// path.
         /// </summary>
-        public void UpdateTheme(ITheme theme, string filePath)
+        public void UpdateTheme(Theme theme, string filePath)
         {
             string commandText = "UPDATE theme_manager_themes SET name = @name, real_theme_name = @real_theme_name, url_file = @url_file, file_path = @file_path, " +
                                     "category_id = @category_id, hash = @hash, date = @date, rate = @rate WHERE theme_id = @theme_id";
@@ -576,7 +576,7 @@ namespace DAL
                 command.Parameters.Add("@name", System.Data.DbType.String).Value = theme.Name;
                 command.Parameters.Add("@real_theme_name", System.Data.DbType.String).Value = theme.RealThemeName;
                 command.Parameters.Add("@url_file", System.Data.DbType.String).Value = theme.UrlFile;
-                command.Parameters.Add("@category_id", System.Data.DbType.Int32).Value = theme.CategoryID;
+                command.Parameters.Add("@category_id", System.Data.DbType.Int32).Value = theme.RealCategoryID;
                 command.Parameters.Add("@hash", System.Data.DbType.String).Value = theme.Hash;
                 command.Parameters.Add("@date", System.Data.DbType.DateTime).Value = theme.Date;
                 command.Parameters.Add("@rate", System.Data.DbType.Int32).Value = theme.Rate;
