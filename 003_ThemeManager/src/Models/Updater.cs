@@ -154,8 +154,8 @@ namespace ThemeManager.Models
 
                         App.IncrementProgress();
                     }
-                    Dal.Instance.DeleteUnavailableCategories(categories);
                 }
+                Dal.Instance.DeleteUnavailableCategories(categories);
             }
             finally
             {
@@ -179,9 +179,11 @@ namespace ThemeManager.Models
                     ThemeHash hash = Dal.Instance.GetThemeHashByID(theme.ID);
                     if (hash == null || !hash.Hash.Equals(theme.Hash))
                     {
-                        totalCount++;
                         if (!string.IsNullOrEmpty(theme.Hash))
+                        {
+                            totalCount++;
                             currentList.Add(theme.ID);
+                        }
 
                         if (currentList.Count > 99)
                         {
