@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using Core;
 using Core.Models;
 using Xunit;
@@ -38,6 +39,17 @@ namespace ThemeManager.Tests
                 Assert.False(File.Exists(Common.Instance.AppDataPath + "\\..\\Escaped.theme"));
 
                 Assert.Throws<WebException>(() => Downloader.Instance.DownloadFile(CatalogServer.Url + "themes/Missing.theme"));
+                Assert.False(File.Exists(Common.Instance.ThemesPath + "\\Missing.theme"));
+
+                // A server that can't be reached fails the call and leaves the old copy in place.
+                string oldCopy = Common.Instance.ThemesPath + "\\Ocean.theme";
+                File.WriteAllText(oldCopy, "old");
+                var closed = new TcpListener(IPAddress.Loopback, 0);
+                closed.Start();
+                WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", ((IPEndPoint)closed.LocalEndpoint).Port);
+                closed.Stop();
+                Assert.Throws<WebException>(() => Downloader.Instance.DownloadFile(CatalogServer.Url + "themes/Ocean.theme"));
+                Assert.Equal("old", File.ReadAllText(oldCopy));
             }
         }
 
@@ -62,6 +74,10 @@ namespace ThemeManager.Tests
             File.WriteAllText(file, "abc");
 
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Common.Instance.GetMD5HashFromFile(file));
+
+            // A file that another reader holds open is hashed all the same.
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Common.Instance.GetMD5HashFromFile(file));
         }
     }
 }

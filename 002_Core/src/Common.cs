@@ -168,14 +168,17 @@ namespace Core
         /// </summary>
         public string GetMD5HashFromFile(string fileName)
         {
-            // FileMode.Open throws if the file does not exist.
-            FileStream file = new FileStream(fileName, FileMode.Open);
-            MD5 md5 = new MD5CryptoServiceProvider();
-
-            //computes the hash value for the specified Stream object
-            byte[] retVal = md5.ComputeHash(file);
-            file.Close();
-            file.Dispose();
+            // FileMode.Open throws if the file does not exist. The file is only read, so it may be
+            // read-only or open in another process.
+            byte[] retVal;
+            using (FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (MD5 md5 = new MD5CryptoServiceProvider())
+            {
+                //computes the hash value for the specified Stream object
+                retVal = md5.ComputeHash(file);
+                file.Close();
+                file.Dispose();
+            }
 
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < retVal.Length; i++)

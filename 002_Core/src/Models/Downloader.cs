@@ -50,6 +50,7 @@ namespace Core.Models
             Stream readStream = null;
             FileStream writeStream = null;
             string saveFile = string.Empty;
+            string partFile = string.Empty;
             string dir = string.Empty;
             string baseDir = Common.Instance.AppDataPath;
 
@@ -89,14 +90,13 @@ namespace Core.Models
                 if (!Directory.Exists(dir))
                     Directory.CreateDirectory(dir);
 
-                // The old copy is removed first because the stream below uses CreateNew, which
-                // throws if the file already exists.
-                if (File.Exists(saveFile))
-                    File.Delete(saveFile);
+                // The file is written beside its own name and replaces the old copy only once it
+                // has fully arrived, so a failed download leaves the old copy as it was.
+                partFile = saveFile + ".part";
 
                 var request = (HttpWebRequest)WebRequest.Create(urlFile);
 
-                writeStream = new FileStream(saveFile, FileMode.CreateNew, System.IO.FileAccess.Write, System.IO.FileShare.None);
+                writeStream = new FileStream(partFile, FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
 
                 response = (HttpWebResponse)request.GetResponse();
 
@@ -111,24 +111,29 @@ namespace Core.Models
                     writeStream.Write(buffer, 0, readed);
                 }
 
+                writeStream.Close();
+                if (File.Exists(saveFile))
+                    File.Delete(saveFile);
+                File.Move(partFile, saveFile);
+
                 return saveFile;
             }
             catch (WebException ex)
             {
-                // Only HTTP error statuses reach the caller; other network and IO failures still
-                // return the path, even when the file is empty or partial.
+                // HTTP error statuses and all other network and IO failures reach the caller; the
+                // partial file is removed below.
                 if (ex.Status == WebExceptionStatus.ProtocolError)
                 {
                     throw;
                 }
                 else
                 {
-                    return saveFile;
+                    throw;
                 }
             }
             catch (Exception)
             {
-                return saveFile;
+                throw;
             }
             finally
             {
@@ -137,6 +142,9 @@ namespace Core.Models
                     writeStream.Close();
                     ((IDisposable)writeStream).Dispose();
                 }
+
+                if (File.Exists(partFile))
+                    File.Delete(partFile);
 
                 if (response != null)
                     response.Close();
