@@ -176,8 +176,6 @@ namespace Core
             {
                 //computes the hash value for the specified Stream object
                 retVal = md5.ComputeHash(file);
-                file.Close();
-                file.Dispose();
             }
 
             StringBuilder sb = new StringBuilder();

@@ -118,23 +118,8 @@ namespace Core.Models
 
                 return saveFile;
             }
-            catch (WebException ex)
-            {
-                // HTTP error statuses and all other network and IO failures reach the caller; the
-                // partial file is removed below.
-                if (ex.Status == WebExceptionStatus.ProtocolError)
-                {
-                    throw;
-                }
-                else
-                {
-                    throw;
-                }
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            // HTTP error statuses and all other network and IO failures reach the caller; the
+            // partial file is removed below.
             finally
             {
                 if (writeStream != null)
