@@ -127,8 +127,7 @@ namespace DAL
 
         private void Create()
         {
-            bool isExists = Directory.Exists(_dirName);
-            if (!isExists)
+            if (!Directory.Exists(_dirName))
             {
                 DirectoryInfo dirInfo = Directory.CreateDirectory(_dirName);
                 // The data folder is hidden and marked as a system folder only when this call
@@ -270,8 +269,7 @@ namespace DAL
                 {
                     int id = reader.GetInt32(reader.GetOrdinal("category_id"));
                     Category category = GetCategory(id);
-                    var themes = GetThemes(id);
-                    category.Themes = themes;
+                    category.Themes = GetThemes(id);
                     categories.Add(category);
                 }
 
@@ -290,8 +288,7 @@ namespace DAL
                 {
                     int id = reader.GetInt32(reader.GetOrdinal("category_id"));
                     Category category = GetCategory(id);
-                    var themes = GetInstalledThemes(id);
-                    category.Themes = themes;
+                    category.Themes = GetInstalledThemes(id);
                     categories.Add(category);
                 }
 
@@ -426,15 +423,13 @@ namespace DAL
                         string urlFile = reader.GetString(reader.GetOrdinal("url_file"));
                         string imagePath = reader.GetString(reader.GetOrdinal("image_path"));
                         string filePath = reader.GetString(reader.GetOrdinal("file_path"));
-                        // Both the new and the old category equal the queried category, since
-                        // these themes are shown under their own category.
-                        int newCategoryID = categoryID;
-                        int OldCategoryID = categoryID;
                         DateTime date = reader.GetDateTime(reader.GetOrdinal("date"));
                         int rate = reader.GetInt32(reader.GetOrdinal("rate"));
                         string hash = reader.GetString(reader.GetOrdinal("hash"));
 
-                        Theme theme = new Theme(id, name, realThemeName, urlFile, imagePath, filePath, newCategoryID, OldCategoryID, date, rate, hash);
+                        // The category and the real category are both the queried category, since
+                        // these themes are shown under their own category.
+                        Theme theme = new Theme(id, name, realThemeName, urlFile, imagePath, filePath, categoryID, categoryID, date, rate, hash);
 
                         // Rows whose Theme object has no Image are left out of the returned list,
                         // even though they are still stored in the table.
@@ -467,13 +462,11 @@ namespace DAL
                         string urlFile = reader.GetString(reader.GetOrdinal("url_file"));
                         string imagePath = reader.GetString(reader.GetOrdinal("image_path"));
                         string filePath = reader.GetString(reader.GetOrdinal("file_path"));
-                        int newCategoryID = categoryID;
-                        int OldCategoryID = categoryID;
                         DateTime date = reader.GetDateTime(reader.GetOrdinal("date"));
                         int rate = reader.GetInt32(reader.GetOrdinal("rate"));
                         string hash = reader.GetString(reader.GetOrdinal("hash"));
 
-                        Theme theme = new Theme(id, name, realThemeName, urlFile, imagePath, filePath, newCategoryID, OldCategoryID, date, rate, hash);
+                        Theme theme = new Theme(id, name, realThemeName, urlFile, imagePath, filePath, categoryID, categoryID, date, rate, hash);
 
                         if(theme.Image != null)
                             themes.Add(theme);
@@ -488,9 +481,9 @@ namespace DAL
         {
             ObservableCollection<Theme> themes = new ObservableCollection<Theme>();
 
-            // Takes the 20 newest rows, newest first. Their new category is set to -1
-            // while the old category keeps the stored category_id, so the theme can still be tied
-            // to its real category.
+            // Takes the 20 newest rows, newest first. Their category is set to -1 while the real
+            // category keeps the stored category_id, so the theme can still be tied to its real
+            // category.
             string commandText = "SELECT * FROM theme_manager_themes ORDER BY date DESC LIMIT 20";
 
             using (var command = new SQLiteCommand(commandText, _connection))
@@ -503,13 +496,13 @@ namespace DAL
                     string urlFile = reader.GetString(reader.GetOrdinal("url_file"));
                     string imagePath = reader.GetString(reader.GetOrdinal("image_path"));
                     string filePath = reader.GetString(reader.GetOrdinal("file_path"));
-                    int newCategoryID = -1;
-                    int OldCategoryID = reader.GetInt32(reader.GetOrdinal("category_id"));
+                    int categoryID = -1;
+                    int realCategoryID = reader.GetInt32(reader.GetOrdinal("category_id"));
                     DateTime date = reader.GetDateTime(reader.GetOrdinal("date"));
                     int rate = reader.GetInt32(reader.GetOrdinal("rate"));
                     string hash = reader.GetString(reader.GetOrdinal("hash"));
 
-                    Theme theme = new Theme(id, name, realThemeName, urlFile, imagePath, filePath, newCategoryID, OldCategoryID, date, rate, hash);
+                    Theme theme = new Theme(id, name, realThemeName, urlFile, imagePath, filePath, categoryID, realCategoryID, date, rate, hash);
 
                     if(theme.Image != null)
                         themes.Add(theme);
