@@ -135,21 +135,21 @@ namespace ThemeManager.Models
                     Category[] updatedCategories = XmlRpc.Instance.GetCategories(updatedCategoriesIDs.ToArray());
                     foreach (Category category in updatedCategories)
                     {
-                        byte[] Buffer = Convert.FromBase64String(category.ImageByte);
-                        string URLImage = Common.Instance.CategoriesPath + "\\" + Path.GetFileName(category.UrlImage);
-                        using (FileStream Writer =
-                            new FileStream(URLImage, FileMode.Create, FileAccess.Write,
+                        byte[] buffer = Convert.FromBase64String(category.ImageByte);
+                        string imagePath = Common.Instance.CategoriesPath + "\\" + Path.GetFileName(category.UrlImage);
+                        using (FileStream writer =
+                            new FileStream(imagePath, FileMode.Create, FileAccess.Write,
                                            FileShare.None))
                         {
-                            Writer.Write(Buffer, 0, Buffer.Length);
+                            writer.Write(buffer, 0, buffer.Length);
                         }
 
                         CategoryHash hash = Dal.Instance.GetCategoryHashByID(category.ID);
                         if (hash == null)
-                            Dal.Instance.AddNewCategory(category, URLImage);
+                            Dal.Instance.AddNewCategory(category, imagePath);
                         else
                         {
-                            Dal.Instance.UpdateCategory(category, URLImage);
+                            Dal.Instance.UpdateCategory(category, imagePath);
                         }
 
                         App.IncrementProgress();
@@ -202,22 +202,22 @@ namespace ThemeManager.Models
                     Theme[] updatedThemes = XmlRpc.Instance.GetThemes(ids.ToArray());
                     foreach (Theme theme in updatedThemes)
                     {
-                        byte[] Buffer = Convert.FromBase64String(theme.ImageByte);
-                        string URLImage = Common.Instance.ThemesPath + "\\" + Path.GetFileName(theme.UrlImage);
-                        using (FileStream Writer =
-                            new FileStream(URLImage, FileMode.Create, FileAccess.Write,
+                        byte[] buffer = Convert.FromBase64String(theme.ImageByte);
+                        string imagePath = Common.Instance.ThemesPath + "\\" + Path.GetFileName(theme.UrlImage);
+                        using (FileStream writer =
+                            new FileStream(imagePath, FileMode.Create, FileAccess.Write,
                                            FileShare.None))
                         {
-                            Writer.Write(Buffer, 0, Buffer.Length);
+                            writer.Write(buffer, 0, buffer.Length);
                         }
 
                         ThemeHash hash = Dal.Instance.GetThemeHashByID(theme.ID);
                         if (hash == null)
-                            Dal.Instance.AddNewTheme(theme, URLImage, string.Empty);
+                            Dal.Instance.AddNewTheme(theme, imagePath, string.Empty);
                         else
                         {
                             string themeFilePath = Downloader.Instance.DownloadFile(theme.UrlFile);
-                            Dal.Instance.UpdateTheme(theme, URLImage, themeFilePath);
+                            Dal.Instance.UpdateTheme(theme, imagePath, themeFilePath);
                         }
 
                         App.IncrementProgress();
