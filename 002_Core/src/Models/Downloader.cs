@@ -125,7 +125,7 @@ namespace Core.Models
                 if (writeStream != null)
                 {
                     writeStream.Close();
-                    ((IDisposable)writeStream).Dispose();
+                    writeStream.Dispose();
                 }
 
                 if (File.Exists(partFile))
@@ -137,7 +137,7 @@ namespace Core.Models
                 if (readStream != null)
                 {
                     readStream.Close();
-                    ((IDisposable)readStream).Dispose();
+                    readStream.Dispose();
                 }
             }
         }
