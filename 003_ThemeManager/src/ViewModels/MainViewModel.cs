@@ -17,7 +17,7 @@ namespace ThemeManager.ViewModels
         #region Variables
         private IMainView _iView = null;
         private MainModel _model = null;
-        private List<Category> _category = new List<Category>();
+        private List<Category> _categories = new List<Category>();
         private List<Category> _installedCategories = new List<Category>();
         private ObservableCollection<Theme> _themes = new ObservableCollection<Theme>();
         private ObservableCollection<Theme> _installedThemes = new ObservableCollection<Theme>();
@@ -48,13 +48,13 @@ namespace ThemeManager.ViewModels
         {
             get
             {
-                return _category;
+                return _categories;
             }
             set
             {
                 if (value != null)
                 {
-                    _category = value;
+                    _categories = value;
                     OnPropertyChanged("Categories");
                 }
             }
@@ -180,13 +180,13 @@ namespace ThemeManager.ViewModels
         }
         private void DeleteThemes()
         {
-            List<Theme> themePaths = _iView.GetInstallSelectedThemes();
-            if (themePaths == null || themePaths.Count == 0)
+            List<Theme> selectedThemes = _iView.GetInstallSelectedThemes();
+            if (selectedThemes == null || selectedThemes.Count == 0)
                 return;
-            ThemeManager.Models.ThemeManager.Instance.DeleteThemes(themePaths);
-            for (int i = 0; i < themePaths.Count; i++)
+            ThemeManager.Models.ThemeManager.Instance.DeleteThemes(selectedThemes);
+            for (int i = 0; i < selectedThemes.Count; i++)
             {
-                InstalledThemes.Remove(themePaths[i]);
+                InstalledThemes.Remove(selectedThemes[i]);
             }
             UpdateInstalledCategories();
         }
