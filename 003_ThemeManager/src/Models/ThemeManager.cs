@@ -93,38 +93,38 @@ namespace ThemeManager.Models
                 }
                 var applyThemeThread = new Thread(() =>
                     {
-                        bool firstStart = true;
+                        bool closeExplorer = true;
 
                         // The Explorer window is closed only if none was open before the theme
                         // file was opened, so a window the user already had stays open.
-                        var msegHWnd = FindWindow("CabinetWClass", null);
+                        var explorerHWnd = FindWindow("CabinetWClass", null);
 
-                        if (msegHWnd != System.IntPtr.Zero)
-                            firstStart = false;
+                        if (explorerHWnd != System.IntPtr.Zero)
+                            closeExplorer = false;
 
                         Process.Start(theme.FilePath);
-                        if (firstStart)
+                        if (closeExplorer)
                         {
-                            const uint wm_close = 0x0010; //Close
+                            const uint WM_CLOSE = 0x0010;
 
-                            const uint wMCommand = 0x0112; // Command
-                            const uint wMCommandClose = 0xF060; // Command close
+                            const uint WM_SYSCOMMAND = 0x0112;
+                            const uint SC_CLOSE = 0xF060;
 
-                            IntPtr vWmCommandClose = new IntPtr(wMCommandClose);
-                            short timerCount = 0;
+                            IntPtr scClose = new IntPtr(SC_CLOSE);
+                            short closeCount = 0;
                             // Each window found gets a close command and the search starts again.
                             // After 1,000 closes the next handle found is kept and ends the loop,
                             // giving 1,001 close commands in all.
-                            while (msegHWnd == System.IntPtr.Zero)
+                            while (explorerHWnd == System.IntPtr.Zero)
                             {
-                                msegHWnd = FindWindow("CabinetWClass", null);
-                                if (msegHWnd != System.IntPtr.Zero)
+                                explorerHWnd = FindWindow("CabinetWClass", null);
+                                if (explorerHWnd != System.IntPtr.Zero)
                                 {
-                                    SendMessage(msegHWnd, wMCommand, vWmCommandClose, System.IntPtr.Zero);
-                                    if (timerCount < 1000)
+                                    SendMessage(explorerHWnd, WM_SYSCOMMAND, scClose, System.IntPtr.Zero);
+                                    if (closeCount < 1000)
                                     {   
-                                        timerCount++;
-                                        msegHWnd = System.IntPtr.Zero;
+                                        closeCount++;
+                                        explorerHWnd = System.IntPtr.Zero;
                                     }
                                     
                                 }
@@ -134,7 +134,7 @@ namespace ThemeManager.Models
                             // message.
                             Thread.Sleep(TimeSpan.FromSeconds(1));
 
-                            SendMessage(msegHWnd, wm_close, System.IntPtr.Zero, System.IntPtr.Zero); 
+                            SendMessage(explorerHWnd, WM_CLOSE, System.IntPtr.Zero, System.IntPtr.Zero); 
                         }
                         
                     }) { IsBackground = true };
